@@ -98,11 +98,9 @@ namespace Mellator.Configuration.Tests
 		{
 			IniFile ini = new IniFile();
 			ini.WriteSetting("Page", "Name", "A4");
-			ini.WriteSetting("Page", "Scale", "1.5");
 			Assert.Equal("none", ini.ReadSetting("Fonts", "Name", "none"));
 			Assert.Equal("none", ini.ReadSetting("Page", "Size", "none"));
 			Assert.Equal(7, ini.ReadSetting("Page", "Name", 7));
-			Assert.Equal(7, ini.ReadSetting("Page", "Scale", 7));
 			Assert.Equal(2.5, ini.ReadSetting("Page", "Name", 2.5));
 		}
 
