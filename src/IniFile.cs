@@ -170,72 +170,78 @@ namespace Mellator.Configuration
 				// Keys before the first section header land in the top-level Values, which Save
 				// writes above all sections.
 				ValueCollection section_values = _values;
-				while (reader.Peek() >= 0)
+				try
 				{
-					 lineNum++;
+					while (reader.Peek() >= 0)
+					{
+						 lineNum++;
 
-					 line = reader.ReadLine();
-					 // Only leading space is trimmed, so a value keeps trailing spaces; the key
-					 // keeps any space before '='.
-					 line = line.TrimStart();
+						 line = reader.ReadLine();
+						 // Only leading space is trimmed, so a value keeps trailing spaces; the key
+						 // keeps any space before '='.
+						 line = line.TrimStart();
 
-					 //Ignore blank lines, or comments.
-					 if (!line.Trim().StartsWith(";"))
-					 {
-						 string key = null;
-						 string value = null;
+						 //Ignore blank lines, or comments.
+						 if (!line.Trim().StartsWith(";"))
+						 {
+							 string key = null;
+							 string value = null;
 
-						  //Check whether its a section header.
-						  if (line.StartsWith("["))
-						  {
-								line = line.Trim();
-								if (!line.EndsWith("]", StringComparison.Ordinal))
-								{
-									 throw new Exception(string.Format("Unfinished section tag in ini file '{0}' line {1}: {2}", _FileName, lineNum, line));
-								}
-								else
-								{
-									 // Strips the brackets, so "[Page]" gives the section "Page";
-									 // "[]" leaves an empty name and is rejected.
-									 key = line.Substring(1, line.Length - 2);
-									 if (string.IsNullOrEmpty(key))
-									 {
-										  throw new Exception(string.Format("Section tag is blank in ini file '{0}' line {1}: {2}", _FileName, lineNum, line));
-									 }
-									 else
-									 {
-										  section_values = new ValueCollection();
-										  // Add throws on a repeated section name (compared
-										  // ignoring case), so a file may not repeat a section.
-										  _sections.Add(key, section_values);
-									 }
-								}
-						  }
-						  else
-						  {
-							  int equalsPos = line.IndexOf('=');
-							  if (equalsPos >= 0)
+							  //Check whether its a section header.
+							  if (line.StartsWith("["))
 							  {
-								 key = line.Substring(0, equalsPos);
-								 value = line.Substring(equalsPos + 1);
+									line = line.Trim();
+									if (!line.EndsWith("]", StringComparison.Ordinal))
+									{
+										 throw new Exception(string.Format("Unfinished section tag in ini file '{0}' line {1}: {2}", _FileName, lineNum, line));
+									}
+									else
+									{
+										 // Strips the brackets, so "[Page]" gives the section "Page";
+										 // "[]" leaves an empty name and is rejected.
+										 key = line.Substring(1, line.Length - 2);
+										 if (string.IsNullOrEmpty(key))
+										 {
+											  throw new Exception(string.Format("Section tag is blank in ini file '{0}' line {1}: {2}", _FileName, lineNum, line));
+										 }
+										 else
+										 {
+											  section_values = new ValueCollection();
+											  // Add throws on a repeated section name (compared
+											  // ignoring case), so a file may not repeat a section.
+											  _sections.Add(key, section_values);
+										 }
+									}
 							  }
 							  else
 							  {
-								 key = line;
+								  int equalsPos = line.IndexOf('=');
+								  if (equalsPos >= 0)
+								  {
+									 key = line.Substring(0, equalsPos);
+									 value = line.Substring(equalsPos + 1);
+								  }
+								  else
+								  {
+									 key = line;
+								  }
+								  // A line that is blank after trimming yields an empty key and is
+								  // skipped here.
+								  if (key != "")
+								  {
+									// Add throws on a duplicate key within one section, unlike
+									// WriteSetting which overwrites. A line with no '=' is stored with
+									// a null value.
+									section_values.Add(key, value);
+								  }
 							  }
-							  // A line that is blank after trimming yields an empty key and is
-							  // skipped here.
-							  if (key != "")
-							  {
-								// Add throws on a duplicate key within one section, unlike
-								// WriteSetting which overwrites. A line with no '=' is stored with
-								// a null value.
-								section_values.Add(key, value);
-							  }
-						  }
-					 }
+						 }
+					}
 				}
-				reader.Close();
+				finally
+				{
+					 reader.Close();
+				}
 		  }
 
 		  public void Save()

@@ -70,6 +70,7 @@ namespace Mellator.Configuration.Tests
 			IniFile ini = Write("top=1\n" + tag + "\n", Encoding.UTF8);
 			Exception ex = Assert.Throws<Exception>(() => ini.Load());
 			Assert.Contains("line 2", ex.Message);
+			new FileStream(ini.FileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 		}
 
 		[Theory]
@@ -79,6 +80,7 @@ namespace Mellator.Configuration.Tests
 		{
 			IniFile ini = Write(text, Encoding.UTF8);
 			Assert.Throws<ArgumentException>(() => ini.Load());
+			new FileStream(ini.FileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 		}
 
 		// J2 ReadSetting
