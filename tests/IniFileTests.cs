@@ -24,7 +24,7 @@ namespace Mellator.Configuration.Tests
 			return ini;
 		}
 
-		// J1 Load
+		// Load
 
 		[Fact]
 		public void Load_FillsValuesAndSections()
@@ -83,7 +83,7 @@ namespace Mellator.Configuration.Tests
 			new FileStream(ini.FileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 		}
 
-		// J2 ReadSetting
+		// ReadSetting
 
 		[Fact]
 		public void ReadSetting_IgnoresCase()
@@ -106,7 +106,7 @@ namespace Mellator.Configuration.Tests
 			Assert.Equal(2.5, ini.ReadSetting("Page", "Name", 2.5));
 		}
 
-		// J3 WriteSetting
+		// WriteSetting
 
 		[Fact]
 		public void WriteSetting_AddsOrOverwrites()
@@ -138,7 +138,7 @@ namespace Mellator.Configuration.Tests
 			}
 		}
 
-		// J4 Save
+		// Save
 
 		[Fact]
 		public void Save_WritesUtf16ThatLoadReadsBack()
@@ -182,7 +182,7 @@ namespace Mellator.Configuration.Tests
 			Assert.Throws<Exception>(() => new IniFile().Save());
 		}
 
-		// J5 Clear
+		// Clear
 
 		[Fact]
 		public void Clear_EmptiesValuesAndSections()
