@@ -85,14 +85,12 @@ namespace Mellator.Configuration
 
 		  public void WriteSetting(string section, string name, int value)
 		  {
-				string i = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
-				WriteSetting(section, name, i);
+				WriteSetting(section, name, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
 		  }
 
 		  public void WriteSetting(string section, string name, double value)
 		  {
-				string i = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
-				WriteSetting(section, name, i);
+				WriteSetting(section, name, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
 		  }
 
 		  public string ReadSetting(string section, string name, string defaultValue)
@@ -106,8 +104,7 @@ namespace Mellator.Configuration
 				{
 					 return defaultValue;
 				}
-				string val = vals[name];
-				return val;
+				return vals[name];
 		  }
 
 		  public int ReadSetting(string section, string name, int defaultValue)
