@@ -85,12 +85,12 @@ namespace Mellator.Configuration
 
 		  public void WriteSetting(string section, string name, int value)
 		  {
-				WriteSetting(section, name, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+				WriteSetting(section, name, value.ToString(CultureInfo.InvariantCulture));
 		  }
 
 		  public void WriteSetting(string section, string name, double value)
 		  {
-				WriteSetting(section, name, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+				WriteSetting(section, name, value.ToString(CultureInfo.InvariantCulture));
 		  }
 
 		  public string ReadSetting(string section, string name, string defaultValue)
@@ -117,7 +117,7 @@ namespace Mellator.Configuration
 				}
 				// Invariant culture keeps numbers readable across user locales, e.g. "1.5" never
 				// becomes "1,5". Unparsable text falls back to the default.
-				if (int.TryParse(s, NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out ret))
+				if (int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out ret))
 				{
 					 return ret;
 				}
@@ -132,7 +132,7 @@ namespace Mellator.Configuration
 				{
 					 return defaultValue;
 				}
-				if (double.TryParse(s, NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out ret))
+				if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out ret))
 				{
 					 return ret;
 				}
